@@ -299,9 +299,7 @@ namespace BRImage
             index += this._DEType.Length;
 
             Array.Copy(this._Length, 0, this._AllBytes, index, this._Length.Length);
-            // Steps by the width of the count field. This lands on the right position only while
-            // _Length and _Value are the same size, as both are by default (4 bytes).
-            index += this._Value.Length;
+            index += this._Length.Length;
 
             Array.Copy(this._Value, 0, this._AllBytes, index, this._Value.Length);
         }
@@ -499,5 +497,40 @@ namespace BRImage
         {
             _ImageStripBuffs = (List<byte[]>)value;
         }
+    }
+
+    /// <summary>
+    /// Raw byte sizes of the fixed parts of a Tiff file
+    /// </summary>
+    public static class ByteLength
+    {
+        /// <summary>
+        /// File header: byte order (2), version (2), first directory offset (4)
+        /// </summary>
+        public const int Ifh = 8;
+        /// <summary>
+        /// One directory entry: tag (2), type (2), count (4), value or offset (4)
+        /// </summary>
+        public const int IfdDEContent = 12;
+    }
+
+    /// <summary>
+    /// Values of the Tiff Compression tag (259) for a fax page
+    /// </summary>
+    public enum CompressType
+    {
+        None = 1,
+        /// <summary>
+        /// CCITT one-dimensional, modified Huffman
+        /// </summary>
+        CCITT1D = 2,
+        /// <summary>
+        /// Group 3 fax (T.4)
+        /// </summary>
+        Group3Fax = 3,
+        /// <summary>
+        /// Group 4 fax (T.6)
+        /// </summary>
+        Group4Fax = 4
     }
 }
