@@ -8,7 +8,7 @@ using BRLog;
 
 namespace BRImage
 {
-    class ImageConvert : IDisposable
+    public class ImageConvert : IDisposable
     {
 
         int _ImageHeight;
@@ -147,6 +147,7 @@ namespace BRImage
                 using (Bitmap bp = new Bitmap(img.Width, img.Height))
                 {
                     Graphics g = Graphics.FromImage(bp);
+                    g.Clear(Color.White);
                     g.DrawImage(img, new Rectangle(0, 0, bp.Width, bp.Height), 0, 0, img.Width, img.Height, GraphicsUnit.Pixel);
                     g.Dispose();
                     Int32 iblack = Color.FromArgb(128, 128, 128).ToArgb();
@@ -169,8 +170,7 @@ namespace BRImage
                         {
                             // ToArgb packs alpha into the high byte, so the comparison is signed.
                             // An opaque pixel is negative and is above the gray threshold only
-                            // when its RGB value is larger. A transparent pixel has a non-negative
-                            // value, so it always counts as set.
+                            // when its RGB value is larger.
                             if (bp.GetPixel(i, j).ToArgb() > iblack)
                             {
                                 idatabyte = idatabyte * 2 + 1;
