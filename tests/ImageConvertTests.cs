@@ -9,18 +9,21 @@ namespace BRImage.Tests
 {
     public class ImageConvertTests
     {
-        static MemoryStream Picture(int width, int height, Color left, Color right, ImageFormat format)
+        /// <summary>
+        /// A white PNG picture with its left half painted in the given colour
+        /// </summary>
+        static MemoryStream Picture(int width, int height, Color left)
         {
             var stream = new MemoryStream();
             using (var bmp = new Bitmap(width, height))
             using (Graphics g = Graphics.FromImage(bmp))
             {
-                g.Clear(right);
+                g.Clear(Color.White);
                 using (var brush = new SolidBrush(left))
                 {
                     g.FillRectangle(brush, 0, 0, width / 2, height);
                 }
-                bmp.Save(stream, format);
+                bmp.Save(stream, ImageFormat.Png);
             }
             stream.Position = 0;
             return stream;
@@ -39,7 +42,7 @@ namespace BRImage.Tests
         [Fact]
         public void HalfBlackPictureGivesLeftHalfSetAtFaxWidth()
         {
-            using (var conv = new ImageConvert(Picture(864, 10, Color.Black, Color.White, ImageFormat.Png)))
+            using (var conv = new ImageConvert(Picture(864, 10, Color.Black)))
             {
                 byte[] data = conv.GetImageRasterBytes();
                 Assert.Equal(20, conv.ImageHeight);
@@ -56,7 +59,7 @@ namespace BRImage.Tests
         [InlineData(1000, 1728, 216)]
         public void WidthIsAFaxLineWidthOr1728(int asked, int width, int rowBytes)
         {
-            using (var conv = new ImageConvert(Picture(200, 10, Color.Black, Color.White, ImageFormat.Png)))
+            using (var conv = new ImageConvert(Picture(200, 10, Color.Black)))
             {
                 conv.ImageWidth = asked;
                 byte[] data = conv.GetImageRasterBytes();
@@ -94,7 +97,7 @@ namespace BRImage.Tests
         [Fact]
         public void ScaledWhitePictureHasNoDarkPixel()
         {
-            using (var conv = new ImageConvert(Picture(100, 50, Color.White, Color.White, ImageFormat.Png)))
+            using (var conv = new ImageConvert(Picture(100, 50, Color.White)))
             {
                 Assert.Equal(0, DarkPixels(conv.GetImageRasterBytes()));
                 Assert.Equal(864, conv.ImageHeight);
@@ -108,7 +111,7 @@ namespace BRImage.Tests
 
             string log = Path.Combine(AppContext.BaseDirectory, "BRLog.log");
             long before = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
-            var conv = new ImageConvert(Picture(100, 50, Color.White, Color.White, ImageFormat.Png));
+            var conv = new ImageConvert(Picture(100, 50, Color.White));
             conv.Dispose();
             Assert.Throws<MyException>(() => conv.GetImageRasterBytes());
             Assert.True(File.ReadAllLines(log).Length > before);
