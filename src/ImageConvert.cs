@@ -129,8 +129,10 @@ namespace BRImage
                     g.DrawImage(bmp, new Rectangle(0, 0, ImageWidth, ImageHeight), new Rectangle(0, 0, bmp.Width, bmp.Height), GraphicsUnit.Pixel);
                     g.Dispose();
                     // A clone is needed because tmBmp is disposed when the using block ends. The
-                    // caller's previous bitmap is never disposed here.
+                    // caller's previous bitmap is disposed once it is replaced.
+                    Bitmap oldBmp = bmp;
                     bmp = (Bitmap)tmBmp.Clone();
+                    oldBmp.Dispose();
                 }
             }
             catch (Exception ex)
