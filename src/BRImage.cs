@@ -60,14 +60,13 @@ namespace BRImage
         /// </summary>
         public System.Object Clone()
         {            
-            var s = new IfhStruct
+            return new IfhStruct
             {
                 _AllBytes = (byte[])_AllBytes.Clone(),
                 _ByteOrder = (byte[])_ByteOrder.Clone(),
                 _Vesion = (byte[])_Vesion.Clone(),
                 _FirstIfdPos = (byte[])_FirstIfdPos.Clone()
             };
-            return s;
         }
         /// <summary>
         /// Rebuilds the raw header in file order: byte order (2 bytes), version (2 bytes), then
@@ -272,7 +271,7 @@ namespace BRImage
         /// </summary>
         public object Clone()
         {
-            var d = new DEStruct
+            return new DEStruct
             {
                 _Offset = this._Offset,
                 _AllBytes = (byte[])_AllBytes.Clone(),
@@ -281,8 +280,6 @@ namespace BRImage
                 _Length = (byte[])_Length.Clone(),
                 _Value = (byte[])_Value.Clone()
             };
-
-            return d;
         }
         /// <summary>
         /// Rebuilds one raw directory entry as tag (2 bytes), type (2 bytes), count (4 bytes), then
