@@ -81,7 +81,7 @@ namespace BRImage
             }
             catch (Exception ex)
             {
-                Log.Write(ex.Message.ToString() + ex.StackTrace.ToString());
+                Log.Write(ex.Message + ex.StackTrace);
                 throw new MyException(ex.Message);
             }
             finally
@@ -107,7 +107,7 @@ namespace BRImage
                 float sr = 1;
                 if (bmp.Width != ImageWidth)
                 {
-                    sr = (float)ImageWidth / (float)bmp.Width;
+                    sr = (float)ImageWidth / bmp.Width;
                 }
                 else
                 {
@@ -137,7 +137,7 @@ namespace BRImage
             }
             catch (Exception ex)
             {
-                Log.Write(ex.Message.ToString() + ex.StackTrace.ToString());
+                Log.Write(ex.Message + ex.StackTrace);
                 throw new MyException(ex.Message);
             }
         }
@@ -216,7 +216,7 @@ namespace BRImage
             }
             catch (Exception ex)
             {
-                Log.Write(ex.Message.ToString() + ex.StackTrace.ToString());
+                Log.Write(ex.Message + ex.StackTrace);
                 throw new MyException(ex.Message);
             }
         }
